@@ -24,6 +24,42 @@ namespace ArchiveService
         }
     }
 
+    /// <summary>
+    /// The service that Program hands to ServiceBase.Run; it starts and stops the archiving work
+    /// through SystemControl.
+    /// </summary>
+    public class ArchiveService : ServiceBase
+    {
+        #region Fields
+
+        private SystemControl m_objSystemControl = new SystemControl();
+
+        #endregion
+
+        #region Constructors
+
+        public ArchiveService()
+        {
+            this.ServiceName = SystemControl.m_strServiceName;
+        }
+
+        #endregion
+
+        #region Protected Methods
+
+        protected override void OnStart(string[] args)
+        {
+            m_objSystemControl.StartService();
+        }
+
+        protected override void OnStop()
+        {
+            m_objSystemControl.StopService();
+        }
+
+        #endregion
+    }
+
     internal class SystemControl
     {
         #region Static Fields

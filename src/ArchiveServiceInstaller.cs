@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Configuration.Install;
-using CommonLib;
 
 namespace ArchiveService
 {
