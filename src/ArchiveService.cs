@@ -66,6 +66,12 @@ namespace ArchiveService
 
         public static string m_strServiceName = @"Recording Server Archive";
 
+        /// <summary>
+        /// How long StartWin32Service and StopWin32Service wait for the service to reach Running or
+        /// Stopped before they return false.
+        /// </summary>
+        private static TimeSpan m_tsStatusTimeout = TimeSpan.FromSeconds(30);
+
         #endregion
 
         #region Public Methods
@@ -90,14 +96,20 @@ namespace ArchiveService
                         case ServiceControllerStatus.StopPending:
                         case ServiceControllerStatus.ContinuePending:
                         case ServiceControllerStatus.PausePending:
-                        // Start on a service in a pending or paused state can throw; any exception
-                        // is turned into a false result.
+                        // Start on a service in a pending state can throw, and a paused service is
+                        // continued instead; any exception, or no Running within the timeout, is
+                        // turned into a false result.
                         case ServiceControllerStatus.Paused:
                             {
-                                scServiceController.Start();
-                                // WaitForStatus has no timeout here, so this call blocks until the
-                                // service reports Running.
-                                scServiceController.WaitForStatus(ServiceControllerStatus.Running);
+                                if (eServiceStatus == ServiceControllerStatus.Paused)
+                                {
+                                    scServiceController.Continue();
+                                }
+                                else
+                                {
+                                    scServiceController.Start();
+                                }
+                                scServiceController.WaitForStatus(ServiceControllerStatus.Running, m_tsStatusTimeout);
                                 break;
                             }
                     }
@@ -136,8 +148,8 @@ namespace ArchiveService
                             case ServiceControllerStatus.Paused:
                                 {
                                     scServiceController.Stop();
-                                    // Blocks without a timeout until the service reports Stopped.
-                                    scServiceController.WaitForStatus(ServiceControllerStatus.Stopped);
+                                    // A service that reports no Stopped within the timeout gives false.
+                                    scServiceController.WaitForStatus(ServiceControllerStatus.Stopped, m_tsStatusTimeout);
                                     break;
                                 }
                             // An already stopped service counts as success.
@@ -157,8 +169,8 @@ namespace ArchiveService
         }
 
         /// <summary>
-        /// Every exception from the archive manager is swallowed, so callers cannot tell whether
-        /// starting the archiving work succeeded.
+        /// An exception from the archive manager is passed on to OnStart, so that the service
+        /// fails to start instead of running with no archiving work.
         /// </summary>
         public void StartService()
         {
@@ -171,17 +183,18 @@ namespace ArchiveService
                     }
                     catch (Exception)
                     {
+                        throw;
                     }
                 }
             }
             catch (Exception)
             {
-
+                throw;
             }
         }
 
         /// <summary>
-        /// Failures while stopping the archiving work are ignored in the same way.
+        /// Failures while stopping the archiving work are ignored.
         /// </summary>
         public void StopService()
         {
