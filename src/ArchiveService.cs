@@ -174,23 +174,7 @@ namespace ArchiveService
         /// </summary>
         public void StartService()
         {
-            try
-            {
-                {
-                    try
-                    {
-                        ArchiveServiceManager.GetInstance().StartService();
-                    }
-                    catch (Exception)
-                    {
-                        throw;
-                    }
-                }
-            }
-            catch (Exception)
-            {
-                throw;
-            }
+            ArchiveServiceManager.GetInstance().StartService();
         }
 
         /// <summary>
